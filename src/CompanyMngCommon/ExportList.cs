@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlTypes;
+using System.Linq;
+using System.Text;
+using System.Reflection;
+
+namespace CompanyMngCommon
+{
+    /// <summary>
+    /// Turns a list of objects into CSV text or an attribute script, with one column per public
+    /// property of T.
+    /// </summary>
+    public class ExportList<T> where T : class
+    {
+        public List<T> Objects;
+
+        public ExportList(List<T> objects)
+        {
+            Objects = objects;
+        }
+
+       
+
+        public string ExportCsv()
+        {
+            return ExportCsv(true, ";");
+        }
+
+        public string ExportCsv(string delim)
+        {
+            return ExportCsv(true, delim);
+        }
+
+        public string ExportCsv(bool includeHeaderLine)
+        {
+            return ExportCsv(includeHeaderLine, ";");
+        }
+
+        public string ExportCsv(bool includeHeaderLine, string delim)
+        {
+            var csvBuilder = new StringBuilder();
+            // Header and rows read the same property list, so the columns stay aligned.
+            IList<PropertyInfo> propertyInfos = typeof(T).GetProperties();
+
+            if (includeHeaderLine)
+            {
+                foreach (var propertyInfo in propertyInfos)
+                    csvBuilder.Append(propertyInfo.Name).Append(delim);
+                // Drops the last character, which is the trailing delimiter only when the
+                // delimiter is one character long.
+                csvBuilder.Remove((csvBuilder.Length - 1), 1).AppendLine();
+            }
+
+            foreach (T obj in Objects)
+            {
+                foreach (var propertyInfo in propertyInfos)
+                {
+                    csvBuilder.Append(MakeValueCsvFriendly(propertyInfo.GetValue(obj, null))).Append(delim);
+                }
+                csvBuilder.Remove((csvBuilder.Length - 1), 1).AppendLine();
+            }
+
+            return csvBuilder.ToString();
+        }
+
+        private string MakeValueCsvFriendly(Object value)
+        {
+            if (value == null) return "";
+
+            if (value is Nullable && ((INullable)value).IsNull) return "";
+
+            if (value is DateTime)
+            {
+                if (((DateTime)value).TimeOfDay.TotalSeconds == 0)
+                    return ((DateTime)value).ToString("yyyy-MM-dd");
+                return ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss");
+            }
+
+            string output = value.ToString();
+
+            // Only commas and double quotes trigger quoting, e.g. 1,5 becomes "1,5"; inner quotes
+            // are doubled.
+            if (output.Contains(",") || output.Contains("\""))
+                output = '"' + output.Replace("\"", "\"\"") + '"';
+
+            return output;
+        }
+
+        public string ExportScr()
+        {
+            return ExportScr("STOCK_ID");
+        }
+        /// <summary>
+        /// For each object, ItemReference is split on commas and each reference gets four script
+        /// lines: SHOW, delete of the attribute, display off, and setting the attribute to the
+        /// StockItemId value. E.g. "R1,R2" with 2879 gives eight lines, the last being ATTRIBUTE R2
+        /// STOCK_ID '2879';
+        /// </summary>
+        public string ExportScr(string StockItemAtribute)
+        {
+            //scrBuilder. Pozadavek v takovemto formatu:  SHOW L1004
+            //ATTRIBUTE L1004 STOCK_ID 2879
+            var scrBuilder = new StringBuilder();
+
+            IList<PropertyInfo> propertyInfos = typeof(T).GetProperties();
+            string[] stockId = null;
+            string sMfgPartNumber = "";
+
+            foreach (T obj in Objects)
+            {
+                foreach (var propertyInfo in propertyInfos)
+                {
+                    if (propertyInfo.Name == "ItemReference")
+                    {
+                        stockId = MakeValueScrFriendly(propertyInfo.GetValue(obj, null)).Split(',');
+                    }
+                    else if (propertyInfo.Name == "StockItemId")
+                    {
+                        // Holds the StockItemId property value, which is written inside single
+                        // quotes in the ATTRIBUTE line.
+                        sMfgPartNumber = MakeValueScrFriendly(propertyInfo.GetValue(obj, null));
+                    }
+                }
+                foreach (string item in stockId)
+                {
+                    scrBuilder.AppendLine("SHOW " + item + " ");
+                    scrBuilder.AppendLine("ATTRIBUTE " + item + " " + StockItemAtribute + " DELETE;");
+                    scrBuilder.AppendLine("CHANGE DISPLAY OFF;");
+                    scrBuilder.AppendLine("ATTRIBUTE " + item + " " + StockItemAtribute + " '" + sMfgPartNumber + "';");
+                }
+            }
+
+            return scrBuilder.ToString();
+        }
+
+        /// <summary>
+        /// Same conversion as the CSV helper, but no quoting is applied; the script line wraps the
+        /// value in single quotes itself.
+        /// </summary>
+        private string MakeValueScrFriendly(Object value)
+        {
+            if (value == null) return "";
+            if (value is Nullable && ((INullable)value).IsNull) return "";
+            if (value is DateTime)
+            {
+                if (((DateTime)value).TimeOfDay.TotalSeconds == 0)
+                    return ((DateTime)value).ToString("yyyy-MM-dd");
+                return ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss");
+            }
+
+            string output = value.ToString();
+            return output;
+        }
+    }
+}
