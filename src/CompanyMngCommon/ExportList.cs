@@ -47,9 +47,8 @@ namespace CompanyMngCommon
             {
                 foreach (var propertyInfo in propertyInfos)
                     csvBuilder.Append(propertyInfo.Name).Append(delim);
-                // Drops the last character, which is the trailing delimiter only when the
-                // delimiter is one character long.
-                csvBuilder.Remove((csvBuilder.Length - 1), 1).AppendLine();
+                // Drops the trailing delimiter.
+                csvBuilder.Remove((csvBuilder.Length - delim.Length), delim.Length).AppendLine();
             }
 
             foreach (T obj in Objects)
@@ -58,7 +57,7 @@ namespace CompanyMngCommon
                 {
                     csvBuilder.Append(MakeValueCsvFriendly(propertyInfo.GetValue(obj, null))).Append(delim);
                 }
-                csvBuilder.Remove((csvBuilder.Length - 1), 1).AppendLine();
+                csvBuilder.Remove((csvBuilder.Length - delim.Length), delim.Length).AppendLine();
             }
 
             return csvBuilder.ToString();

@@ -27,7 +27,8 @@ namespace CompanyMngCommon
 
         /// <summary>
         /// Fills the placeholders in sTemplate, encodes the text as ASCII and writes it as Intel
-        /// HEX. The file name is built from part number, template name, sequence number and serial.
+        /// HEX, or as text for TEXT. The file name is built from part number, template name,
+        /// sequence number and serial.
         /// </summary>
         public void ExportTemplateFile(int nSeqNum)
         {
@@ -70,6 +71,7 @@ namespace CompanyMngCommon
             switch (this.sFileType)
             {
                 case "TEXT":
+                    sHexText = sNewText;
                     break;
                 case "INTEL-HEX":
                     IEnumerable<string> tokenTmp = tokens.Where(stringToCheck => stringToCheck.Contains("ADDR"));

@@ -17,7 +17,7 @@ namespace CompanyMngCommon
         public readonly float[] fValues24 = new float[] { 100, 110, 120, 130, 150, 160, 180, 200, 220, 240, 270, 300, 330, 360, 390, 430, 470, 510, 560, 620, 680, 750, 820, 910 };
         public readonly float[] fValues96 = new float[] { 100, 102, 105, 107, 110, 113, 115, 118, 121, 124, 127, 130, 133, 137, 140, 143, 147, 150, 154, 158, 162, 165, 169, 174, 178, 182, 187, 191, 196, 200, 205, 210, 215, 221, 226, 232, 237, 243, 249, 255, 261, 267, 274, 280, 287, 294, 301, 309, 316, 324, 332, 340, 348, 357, 365, 374, 383, 392, 402, 412, 422, 432, 442, 453, 464, 475, 487, 499, 511, 523, 536, 549, 562, 576, 590, 604, 619, 634, 649, 665, 681, 698, 715, 732, 750, 768, 787, 806, 825, 845, 866, 887, 909, 931, 953, 976 };
 
-        public const string sSqlServer = "192.168.1.43";
+        public static readonly string sSqlServer = System.Configuration.ConfigurationManager.AppSettings["SqlServer"] ?? "192.168.1.43";
         public const string sSqlPort = "3306";
         public const string sSqlUid = "stockmng";
         public const string sSqlPwd = "<db-password>";
@@ -943,10 +943,7 @@ namespace CompanyMngCommon
 
                         try
                         {
-                            // The subquery in the WHERE clause only tests that a maximum date
-                            // exists. It does not restrict the rows to that date, so Rows[0] is
-                            // whichever inventory row comes back first.
-                            string sQuery2i = "SELECT * FROM tblStockInventory WHERE StockId = '" + drStocks["Id"].ToString() + "' AND (select max(InventoryDate) from tblStockInventory where StockId = '" + drStocks["Id"].ToString() + "');";
+                            string sQuery2i = "SELECT * FROM tblStockInventory WHERE StockId = '" + drStocks["Id"].ToString() + "' AND InventoryDate = (select max(InventoryDate) from tblStockInventory where StockId = '" + drStocks["Id"].ToString() + "');";
                             dbUtil.dbOpenDataTable(out dtLatestInventory, dbApp.sDbTblStockInventory, sQuery2i);
                             sInventoryDate = DateTime.Parse(dtLatestInventory.Rows[0]["InventoryDate"].ToString()).ToString("yyyy-MM-dd");
                         }

@@ -12,7 +12,8 @@ namespace CompanyMngCommon
     /// </summary>
     public class dbUtils
     {
-        private const string sCNBrateHttp = "https://www.cnb.cz/cs/financni_trhy/devizovy_trh/kurzy_devizoveho_trhu/denni_kurz.txt?date=";
+        private static readonly string sCNBrateHttp = System.Configuration.ConfigurationManager.AppSettings["CNBrateHttp"] ?? "https://www.cnb.cz/cs/financni_trhy/devizovy_trh/kurzy_devizoveho_trhu/denni_kurz.txt?date=";
+        private static readonly string sSqlConnection = "Server=" + dbApp.sSqlServer + ";Port=" + dbApp.sSqlPort + ";User Id=" + dbApp.sSqlUid + ";Password=" + dbApp.sSqlPwd + ";Database=" + dbApp.sSqlDb;
 
         /// <summary>
         /// Returns false on any exception from Open. No message is shown, so callers can probe the
@@ -20,7 +21,7 @@ namespace CompanyMngCommon
         /// </summary>
         public bool dbTestConnect()
         {
-            MySqlConnection dbConn = new MySqlConnection("Server=192.168.1.43;Port=3306;User Id=stockmng;Password=YOUR_DB_PASSWORD;Database=stockmng");
+            MySqlConnection dbConn = new MySqlConnection(sSqlConnection);
 
             try
             {
@@ -41,7 +42,7 @@ namespace CompanyMngCommon
         /// </summary>
         public bool dbConnect(out MySqlConnection dbConn)
         {
-            dbConn = new MySqlConnection("Server=192.168.1.43;Port=3306;User Id=stockmng;Password=YOUR_DB_PASSWORD;Database=stockmng");
+            dbConn = new MySqlConnection(sSqlConnection);
 
             try
             {

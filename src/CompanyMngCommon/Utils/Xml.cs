@@ -36,6 +36,7 @@ namespace CompanyMngCommon.Utils
             {
                 // Errors are only written to standard error, not rethrown.
                 System.Console.Error.WriteLine("xml Error: \"" + ex.Message + "\" " + ex.HelpLink + ".");
+                return false;
             }
             return true;
         }
