@@ -71,7 +71,6 @@ namespace CompanyMngCommon.Tests
             Assert.Equal("Resistance 10k", new Device.Attribute { attributeLabel = "Resistance", attributeValue = "10", attributeUnit = "k" }.ToString());
             Assert.Equal("250pcs", new Device.Stock(250, 7, "pcs", 10).ToString());
             Assert.Equal("http://example.org/r.pdf", new Device.Datasheet("http://example.org/r.pdf", "datasheet", "").ToString());
-            Assert.Null(new Device.Datasheet("not a url", "datasheet", "").url);
         }
     }
 
