@@ -37,7 +37,7 @@ namespace CompanyMngCommon.Tests
         }
 
         [Fact]
-        public void PrintsSectionsWithPageNumbersAndSummaryPages()
+        public void PrintsEachSectionsTablePagesThenItsSummaryPage()
         {
             // CUPS-PDF writes each job to the PDF folder in the home of the user who prints
             DirectoryInfo folder = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF"));
