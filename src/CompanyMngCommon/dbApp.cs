@@ -24,6 +24,7 @@ namespace CompanyMngCommon
         public const string sSqlDb = "stockmng";
         private const string sSqlRootUid = "root";
         private const string sSqlRootPwd = "<root-password>";
+        internal static readonly string sSqlConnection = "Server=" + dbApp.sSqlServer + ";Port=" + dbApp.sSqlPort + ";User Id=" + dbApp.sSqlUid + ";Password=" + dbApp.sSqlPwd + ";Database=" + dbApp.sSqlDb;
 
         public const string sDbTblStockItems = "tblStockItems";
         public const string sDbTblStockGroups = "tblStockGroups";
@@ -95,7 +96,7 @@ namespace CompanyMngCommon
             string sConnection = "Server=" + dbApp.sSqlServer + ";Port=" + dbApp.sSqlPort + ";User Id=" + dbApp.sSqlRootUid + ";Password=" + dbApp.sSqlRootPwd;
             conn = new MySqlConnection(sConnection);
 
-            sConnection = "Server=" + dbApp.sSqlServer + ";Port=" + dbApp.sSqlPort + ";User Id=" + dbApp.sSqlUid + ";Password=" + dbApp.sSqlPwd + ";Database=" + dbApp.sSqlDb;
+            sConnection = dbApp.sSqlConnection;
             con = new MySqlConnection(sConnection);
 
 

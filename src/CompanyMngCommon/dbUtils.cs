@@ -13,7 +13,6 @@ namespace CompanyMngCommon
     public class dbUtils
     {
         private static readonly string sCNBrateHttp = System.Configuration.ConfigurationManager.AppSettings["CNBrateHttp"] ?? "https://www.cnb.cz/cs/financni_trhy/devizovy_trh/kurzy_devizoveho_trhu/denni_kurz.txt?date=";
-        private static readonly string sSqlConnection = "Server=" + dbApp.sSqlServer + ";Port=" + dbApp.sSqlPort + ";User Id=" + dbApp.sSqlUid + ";Password=" + dbApp.sSqlPwd + ";Database=" + dbApp.sSqlDb;
 
         /// <summary>
         /// Returns false on any exception from Open. No message is shown, so callers can probe the
@@ -21,7 +20,7 @@ namespace CompanyMngCommon
         /// </summary>
         public bool dbTestConnect()
         {
-            MySqlConnection dbConn = new MySqlConnection(sSqlConnection);
+            MySqlConnection dbConn = new MySqlConnection(dbApp.sSqlConnection);
 
             try
             {
@@ -42,7 +41,7 @@ namespace CompanyMngCommon
         /// </summary>
         public bool dbConnect(out MySqlConnection dbConn)
         {
-            dbConn = new MySqlConnection(sSqlConnection);
+            dbConn = new MySqlConnection(dbApp.sSqlConnection);
 
             try
             {
