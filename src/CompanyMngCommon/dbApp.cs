@@ -20,10 +20,10 @@ namespace CompanyMngCommon
         public static readonly string sSqlServer = System.Configuration.ConfigurationManager.AppSettings["SqlServer"] ?? "192.168.1.43";
         public const string sSqlPort = "3306";
         public const string sSqlUid = "stockmng";
-        public const string sSqlPwd = "<db-password>";
+        public static readonly string sSqlPwd = System.Configuration.ConfigurationManager.AppSettings["SqlPwd"];
         public const string sSqlDb = "stockmng";
         private const string sSqlRootUid = "root";
-        private const string sSqlRootPwd = "<root-password>";
+        private static readonly string sSqlRootPwd = System.Configuration.ConfigurationManager.AppSettings["SqlRootPwd"];
         internal static readonly string sSqlConnection = "Server=" + dbApp.sSqlServer + ";Port=" + dbApp.sSqlPort + ";User Id=" + dbApp.sSqlUid + ";Password=" + dbApp.sSqlPwd + ";Database=" + dbApp.sSqlDb;
 
         public const string sDbTblStockItems = "tblStockItems";
@@ -932,7 +932,7 @@ namespace CompanyMngCommon
 
             if (dbUtil.dbConnect(out conn))
             {
-                if (!dbUtil.dbOpenDataTable(out dtStocks, dbApp.sDbTblStocks, null)) return false;
+                if (!dbUtil.dbOpenDataTable(out dtStocks, dbApp.sDbTblStocks, null)) { dbUtil.dbClose(conn); return false; }
                 try
                 {
                     foreach (DataRow drStocks in dtStocks.Rows)
@@ -1073,14 +1073,13 @@ namespace CompanyMngCommon
                 }
             }
 
-            // This is reached when the connection fails, so a failed connection still returns true
-            // with a quantity of 0.
-            return true;
+            return false;
         }
 
         /// <summary>
         /// Sums the cached quantities over all warehouses. Warehouses whose lookup fails are
-        /// skipped, so the total can be too low while still returning true.
+        /// skipped, so the total can be too low while still returning true. A failed connection
+        /// returns false.
         /// </summary>
         public bool getOverallStockItemQuantity(int StockItemId, out int nQuantity)
         {
@@ -1093,7 +1092,7 @@ namespace CompanyMngCommon
             nQuantity = 0;
             if (dbUtil.dbConnect(out conn))
             {
-                if (!dbUtil.dbOpenDataTable(out dtStocks, dbApp.sDbTblStocks, null)) return false;
+                if (!dbUtil.dbOpenDataTable(out dtStocks, dbApp.sDbTblStocks, null)) { dbUtil.dbClose(conn); return false; }
                 try
                 {
                     int nQty;                    
@@ -1119,7 +1118,7 @@ namespace CompanyMngCommon
                 }
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>
@@ -1139,8 +1138,8 @@ namespace CompanyMngCommon
                 DataTable dtStockItem;
 
                 string sSelection = "SELECT * FROM tblStockItems WHERE Id = " + StockItemId.ToString() + ";";
-                if (!dbUtil.dbOpenDataTable(out dtStocks, dbApp.sDbTblStocks, null)) return;
-                if (!dbUtil.dbOpenDataTable(out dtStockItem, dbApp.sDbTblStocks, sSelection)) return;
+                if (!dbUtil.dbOpenDataTable(out dtStocks, dbApp.sDbTblStocks, null)) { dbUtil.dbClose(conn); return; }
+                if (!dbUtil.dbOpenDataTable(out dtStockItem, dbApp.sDbTblStocks, sSelection)) { dbUtil.dbClose(conn); return; }
                 try
                 {
                 	foreach (DataRow drStocks in dtStocks.Rows)
@@ -1214,7 +1213,7 @@ namespace CompanyMngCommon
 
 
         /// <summary>
-        /// When the connection fails, this returns true with an empty location.
+        /// When the connection fails, this returns false with an empty location.
         /// </summary>
         public bool getStockItemLocation(int StockItemId, int StockId, out string sLocation)
         {
@@ -1250,7 +1249,7 @@ namespace CompanyMngCommon
                 }
             }
 
-            return true;
+            return false;
         }
 
         /// <summary>
@@ -1478,6 +1477,10 @@ namespace CompanyMngCommon
         public bool snCheck(string input)
         {
             if (input.Length != 9)
+                return false;
+
+            // A character outside the alphabet, e.g. a lower-case letter, makes the serial invalid.
+            if (input.Any(c => snAllowedChars.IndexOf(c) < 0))
                 return false;
 
             char checkA = snGetCheckCharA(input.Substring(0, 7));

@@ -32,6 +32,7 @@ namespace CompanyMngCommon
                 return false;
             }
 
+            dbConn.Close();
             return true;
         }
 
@@ -93,6 +94,7 @@ namespace CompanyMngCommon
                         int newIndex = dgv.Rows.Count - 1;
                         dgv.Rows[newIndex].Selected = true;
                     }
+                    return true;
                 }
                 catch (Exception e)
                 {
@@ -102,12 +104,13 @@ namespace CompanyMngCommon
                 finally
                 {
                     // Runs on both the success and the error path, so the connection is closed
-                    // even after return false.
+                    // after either return.
                     dbu.dbClose(dbConn);
                 }
             }
 
-            return true;
+            // The connection failed.
+            return false;
         }
         
         /// <summary>
@@ -131,6 +134,7 @@ namespace CompanyMngCommon
                     ds.Reset();
                     msdataadapter.Fill(ds);
                     dt = ds.Tables[0];
+                    return true;
                 }
                 catch (Exception e)
                 {
@@ -143,7 +147,8 @@ namespace CompanyMngCommon
                 }
             }
 
-            return true;
+            // The connection failed.
+            return false;
         }
         
         /// <summary>
@@ -390,6 +395,7 @@ namespace CompanyMngCommon
                     cb.ValueMember = sValueColumn;
                     cb.Sorted = false;
                     cb.DataSource = dt;
+                    return true;
                 }
                 catch (Exception e)
                 {
@@ -402,7 +408,8 @@ namespace CompanyMngCommon
                 }
             }
 
-            return true;
+            // The connection failed.
+            return false;
         }
 
         /// <summary>
@@ -438,6 +445,7 @@ namespace CompanyMngCommon
                     cb.DisplayMember = sDisplayColumn;
                     cb.ValueMember = sValueColumn;
                     cb.Sorted = false;
+                    return true;
                 }
                 catch (Exception e)
                 {
@@ -450,7 +458,8 @@ namespace CompanyMngCommon
                 }
             }
 
-            return true;
+            // The connection failed.
+            return false;
         }
         /// <summary>
         /// Binds an already loaded table without querying the database.
@@ -505,8 +514,8 @@ namespace CompanyMngCommon
 
         /// <summary>
         /// Computes the rate as units of sCurrTo per unit of sCurrFrom from the daily rate list,
-        /// for example fRateFrom / fRateTo. Always returns true. Equal currency codes give 1
-        /// without any download.
+        /// for example fRateFrom / fRateTo. A failed download or parse returns false with a rate
+        /// of 0. Equal currency codes give 1 without any download.
         /// </summary>
         public bool getCNBrate(string sCurrFrom, string sCurrTo, DateTime dtDate, out float fRate)
         {
@@ -528,7 +537,7 @@ namespace CompanyMngCommon
                 string sHttpData = wclient.DownloadString( sCNBrateHttp +
                     dtDate.Day.ToString() + "." + dtDate.Month.ToString() + "." + dtDate.Year.ToString() );
                 // Each line is pipe separated. The fourth field is matched against the currency
-                // code, and the fifth field is parsed as the rate.
+                // code, and the fifth field, the rate for the amount in the third, is parsed.
                 string[] line_div = sHttpData.Split('\n');
                 foreach (string str in line_div)
                 {
@@ -537,13 +546,17 @@ namespace CompanyMngCommon
                     if (text_div.Count() < 4) continue;
                     // float.Parse uses the current culture, so the rate text must match its
                     // decimal separator.
-                    if (text_div[3] == sCurrFrom) fRateFrom = float.Parse(text_div[4]);
-                    if (text_div[3] == sCurrTo) fRateTo = float.Parse(text_div[4]);
+                    if (text_div[3] == sCurrFrom) fRateFrom = float.Parse(text_div[4]) / float.Parse(text_div[2]);
+                    if (text_div[3] == sCurrTo) fRateTo = float.Parse(text_div[4]) / float.Parse(text_div[2]);
                 }
             }
             catch (Exception)
             {
-
+                return false;
+            }
+            finally
+            {
+                wclient.Dispose();
             }
 
             // e.g. From 25.5 and To 1.0 give 25.5. A currency missing from the list counts as 1.

@@ -14,7 +14,7 @@ namespace CompanyMngCommon.Tests
         {
             string sFolder = Path.Combine(Path.GetTempPath(), "CompanyMngCommon.Tests.rates");
             Directory.CreateDirectory(sFolder);
-            File.WriteAllText(Path.Combine(sFolder, "2026-03-05.txt"), "EMU|euro|1|EUR|25,345\nUSA|dolar|1|USD|20,275\n");
+            File.WriteAllText(Path.Combine(sFolder, "2026-03-05.txt"), "EMU|euro|1|EUR|25,345\nJaponsko|jen|100|JPY|15,000\nUSA|dolar|1|USD|20,275\n");
             File.WriteAllText(Path.Combine(sFolder, "2026-03-06.txt"), "EMU|euro|1|EUR|25,000\nUSA|dolar|1|USD|20,000\n");
             string sServer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CnbRateServer.exe");
             // the port is the one that App.config's CNBrateHttp names
@@ -35,6 +35,12 @@ namespace CompanyMngCommon.Tests
                 Assert.Equal(25f, fRate);
                 dbu.getCNBrate("USD", "USD", new DateTime(2026, 3, 6), out fRate);
                 Assert.Equal(1f, fRate);
+                // the yen is listed per 100
+                dbu.getCNBrate("JPY", "CZK", new DateTime(2026, 3, 5), out fRate);
+                Assert.Equal(0.15f, fRate, 5);
+                // no list for the date
+                Assert.False(dbu.getCNBrate("EUR", "CZK", new DateTime(2026, 3, 7), out fRate));
+                Assert.Equal(0f, fRate);
             }
             finally
             {

@@ -72,9 +72,12 @@ namespace CompanyMngCommon.Tests
         }
 
         [Fact]
-        public void TestConnectFindsTheServer()
+        public void TestConnectFindsTheServerAndLeavesNoConnectionOpen()
         {
-            Assert.True(dbu.dbTestConnect());
+            Func<int> threads = () => Convert.ToInt32(Table("SHOW STATUS LIKE 'Threads_connected'").Rows[0]["Value"]);
+            int nBefore = threads();
+            for (int i = 0; i < 5; i++) Assert.True(dbu.dbTestConnect());
+            Assert.InRange(threads() - nBefore, 0, 1);
         }
 
         [Fact]

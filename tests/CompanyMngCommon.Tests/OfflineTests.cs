@@ -23,6 +23,7 @@ namespace CompanyMngCommon.Tests
             char cOther = sSerial[3] == 'A' ? 'C' : 'A';
             Assert.False(app.snCheck(sSerial.Substring(0, 3) + cOther + sSerial.Substring(4)));
             Assert.False(app.snCheck(sSerial.Substring(0, 8)));
+            Assert.False(app.snCheck("abcdefg00"));
         }
 
         [Fact]
@@ -71,6 +72,7 @@ namespace CompanyMngCommon.Tests
             Assert.Equal("Resistance 10k", new Device.Attribute { attributeLabel = "Resistance", attributeValue = "10", attributeUnit = "k" }.ToString());
             Assert.Equal("250pcs", new Device.Stock(250, 7, "pcs", 10).ToString());
             Assert.Equal("http://example.org/r.pdf", new Device.Datasheet("http://example.org/r.pdf", "datasheet", "").ToString());
+            Assert.Equal("", new Device.Datasheet("r.pdf", "datasheet", "").ToString());
         }
     }
 

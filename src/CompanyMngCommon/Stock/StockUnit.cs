@@ -100,12 +100,13 @@ namespace CompanyMngCommon.Stock
                 catch (Exception Ex)
                 {
                     Debug.WriteLine("DeviceDb: Chyba přístupu k SQL databázi.\r\n" + Ex);
+                    return false;
                 }
                 finally
                 {
                     dbU.dbClose(Conn);
                 }
-                // Returns true once connected, whether or not a row was found; part is replaced
+                // Returns true once the query ran, whether or not a row was found; part is replaced
                 // only when a row comes back.
                 return true;
             }
@@ -232,7 +233,8 @@ namespace CompanyMngCommon.Stock
 
             override public string ToString()
             {
-                return url.ToString();
+                // A link that was not a valid absolute URI shows as empty text.
+                return url?.ToString() ?? "";
             }
         }
         
