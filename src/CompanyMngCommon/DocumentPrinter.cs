@@ -240,9 +240,11 @@ namespace CompanyMngCommon
                     // The row height is the tallest visible cell text plus nTableCellHeightAddOn.
                     foreach (DataGridViewCell cell in row.Cells)
                     {
-                        if (cell.Visible && cell.Value != null)
+                        if (cell.Visible)
                         {
-                            cellHeight = (int)e.Graphics.MeasureString(cell.Value.ToString(), tableContentFont, (int)arrColumnWidths[i]).Height;
+                            if (cell.Value != null)
+                                cellHeight = (int)e.Graphics.MeasureString(cell.Value.ToString(), tableContentFont, (int)arrColumnWidths[i]).Height;
+                            else cellHeight = 0;
 
                             if (cellHeight > iCellHeight)
                                 iCellHeight = cellHeight + nTableCellHeightAddOn;
@@ -267,7 +269,7 @@ namespace CompanyMngCommon
                             if (GridCol.Visible)
                             {
                                 //header background
-                                e.Graphics.FillRectangle(new SolidBrush(Color.LightGray)
+                                e.Graphics.FillRectangle(Brushes.LightGray
                                                  , new Rectangle((int)arrColumnLefts[i], top, (int)arrColumnWidths[i], iHeaderHeight));
 
                                 //header border
@@ -275,8 +277,8 @@ namespace CompanyMngCommon
                                             (int)arrColumnWidths[i], iHeaderHeight));
 
                                 // header text
-                                e.Graphics.DrawString(GridCol.HeaderText, tableHdrFont,
-                                        new SolidBrush(GridCol.InheritedStyle.ForeColor),
+                                using (SolidBrush brush = new SolidBrush(GridCol.InheritedStyle.ForeColor))
+                                    e.Graphics.DrawString(GridCol.HeaderText, tableHdrFont, brush,
                                         new RectangleF((int)arrColumnLefts[i], top, (int)arrColumnWidths[i], iHeaderHeight));
 
                                 i++;
@@ -295,9 +297,9 @@ namespace CompanyMngCommon
                         {
                             if (cell.Value != null)
                             {
-                                e.Graphics.DrawString(cell.FormattedValue.ToString(), tableContentFont,
-                                    new SolidBrush(cell.InheritedStyle.ForeColor),
-                                    new RectangleF((int)arrColumnLefts[i], top, (int)arrColumnWidths[i], iCellHeight));
+                                using (SolidBrush brush = new SolidBrush(cell.InheritedStyle.ForeColor))
+                                    e.Graphics.DrawString(cell.FormattedValue.ToString(), tableContentFont, brush,
+                                        new RectangleF((int)arrColumnLefts[i], top, (int)arrColumnWidths[i], iCellHeight));
                             }
 
                             e.Graphics.DrawRectangle(tableFramePen, new Rectangle((int)arrColumnLefts[i], top,
@@ -369,7 +371,9 @@ namespace CompanyMngCommon
             bool bFirstRow = true;
             int i = 0, cellHeaderHeight = 0, cellWidth = 0;
 
-            // calculate headers width
+            // calculate headers width; the widths are measured anew on each page
+            arrColumnWidths.Clear();
+            iHeaderHeight = 0;
             foreach (DataGridViewColumn GridCol in dgvDocContent[section].Columns)
             {
                 if (GridCol.Visible)
@@ -377,14 +381,21 @@ namespace CompanyMngCommon
                     if (GridCol.FillWeight != 0) cellWidth = (int)Math.Floor((double)GridCol.FillWeight / iTotalWeight * e.MarginBounds.Width);
                     else cellWidth = (int)Math.Floor((double)GridCol.Width / iTotalWidth * e.MarginBounds.Width);
 
-                    iHeaderHeight = (int)e.Graphics.MeasureString(GridCol.HeaderText
+                    cellHeaderHeight = (int)e.Graphics.MeasureString(GridCol.HeaderText
                                     , GridCol.InheritedStyle.Font, cellWidth).Height + nTableCellHeightAddOn;
+                    // The header row takes the height of the tallest header text.
+                    if (cellHeaderHeight > iHeaderHeight)
+                        iHeaderHeight = cellHeaderHeight;
                     arrColumnWidths.Add(cellWidth);
                 }
             }
 
             // An empty section still counts one page.
             if (dgvDocContent[section].Rows.Count == 0) nPageCount++; // add blank document page
+
+            // The table starts below the header block, measured as printPageTop measures it.
+            int nHdrHeight = (int)e.Graphics.MeasureString(strDocname[section], docHdrFont).Height + nHdrHeightAddOn;
+            nHdrHeight += (int)e.Graphics.MeasureString(strDocNumber, docContentFont).Height + nHdrHeightAddOn + 20;
 
             // calculate pages needed
             int j = 0;
@@ -396,10 +407,12 @@ namespace CompanyMngCommon
                 i = 0; // count for visible columns only
                 foreach (DataGridViewCell cell in row.Cells)
                 {
-                    if (cell.Visible && cell.Value != null)
+                    if (cell.Visible)
                     {
-                        cellHeaderHeight = (int)e.Graphics.MeasureString(cell.FormattedValue.ToString()
-                            , tableContentFont, (int)arrColumnWidths[i]).Height;
+                        if (cell.Value != null)
+                            cellHeaderHeight = (int)e.Graphics.MeasureString(cell.FormattedValue.ToString()
+                                , tableContentFont, (int)arrColumnWidths[i]).Height;
+                        else cellHeaderHeight = 0;
 
                         if (cellHeaderHeight > iCellHeight)
                             iCellHeight = cellHeaderHeight + nTableCellHeightAddOn;
@@ -413,7 +426,7 @@ namespace CompanyMngCommon
                 {
                     nPageCount++;
                     bFirstRow = false;
-                    top = e.MarginBounds.Top;
+                    top = e.MarginBounds.Top + nHdrHeight;
                     top += iHeaderHeight;
                 }
 

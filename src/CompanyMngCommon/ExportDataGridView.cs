@@ -19,12 +19,16 @@ namespace CompanyMngCommon
                 
                 DataGridViewRow dr = new DataGridViewRow();
 
+                // The first visible column starts each line, without a separator before it.
+                int nFirstVisible = 0;
+                while (nFirstVisible < gridIn.Columns.Count - 1 && !gridIn.Columns[nFirstVisible].Visible) nFirstVisible++;
+
                 // první řádek = jména sloupců
                 for (int i = 0; i <= gridIn.Columns.Count - 1; i++)
                 {
                     if (gridIn.Columns[i].Visible)
                     {
-                        if (i > 0)
+                        if (i > nFirstVisible)
                         {
                             swOut.Write(";");
                         }
@@ -48,7 +52,7 @@ namespace CompanyMngCommon
                     {
                         if (gridIn.Columns[i].Visible)
                         {
-                            if (i > 0)
+                            if (i > nFirstVisible)
                             {
                                 swOut.Write(";");
                             }
@@ -71,7 +75,7 @@ namespace CompanyMngCommon
         {
             if (value == null) return "";
 
-            if (value is Nullable && ((INullable)value).IsNull) return "";
+            if (value is INullable && ((INullable)value).IsNull) return "";
 
             // A value at exactly midnight is written as yyyy-MM-dd only; any other time adds
             // HH:mm:ss.

@@ -55,7 +55,7 @@ namespace CompanyMngCommon
             {
                 foreach (var propertyInfo in propertyInfos)
                 {
-                    csvBuilder.Append(MakeValueCsvFriendly(propertyInfo.GetValue(obj, null))).Append(delim);
+                    csvBuilder.Append(MakeValueCsvFriendly(propertyInfo.GetValue(obj, null), delim)).Append(delim);
                 }
                 csvBuilder.Remove((csvBuilder.Length - delim.Length), delim.Length).AppendLine();
             }
@@ -63,11 +63,11 @@ namespace CompanyMngCommon
             return csvBuilder.ToString();
         }
 
-        private string MakeValueCsvFriendly(Object value)
+        private string MakeValueCsvFriendly(Object value, string delim)
         {
             if (value == null) return "";
 
-            if (value is Nullable && ((INullable)value).IsNull) return "";
+            if (value is INullable && ((INullable)value).IsNull) return "";
 
             if (value is DateTime)
             {
@@ -78,9 +78,9 @@ namespace CompanyMngCommon
 
             string output = value.ToString();
 
-            // Only commas and double quotes trigger quoting, e.g. 1,5 becomes "1,5"; inner quotes
-            // are doubled.
-            if (output.Contains(",") || output.Contains("\""))
+            // The delimiter, commas, double quotes and line breaks trigger quoting, e.g. 1,5 becomes
+            // "1,5"; inner quotes are doubled.
+            if (output.Contains(delim) || output.Contains(",") || output.Contains("\"") || output.Contains("\n") || output.Contains("\r"))
                 output = '"' + output.Replace("\"", "\"\"") + '"';
 
             return output;
@@ -112,7 +112,7 @@ namespace CompanyMngCommon
                 {
                     if (propertyInfo.Name == "ItemReference")
                     {
-                        stockId = MakeValueScrFriendly(propertyInfo.GetValue(obj, null)).Split(',');
+                        stockId = MakeValueScrFriendly(propertyInfo.GetValue(obj, null)).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     }
                     else if (propertyInfo.Name == "StockItemId")
                     {
@@ -140,7 +140,7 @@ namespace CompanyMngCommon
         private string MakeValueScrFriendly(Object value)
         {
             if (value == null) return "";
-            if (value is Nullable && ((INullable)value).IsNull) return "";
+            if (value is INullable && ((INullable)value).IsNull) return "";
             if (value is DateTime)
             {
                 if (((DateTime)value).TimeOfDay.TotalSeconds == 0)

@@ -78,8 +78,8 @@ namespace CompanyMngCommon
                     if (tokenTmp.Any())
                     {
                         // The ADDR token is read as ADDR:hex, e.g. [ADDR:1F00] gives offset
-                        // 0x1F00. A value that does not parse leaves the offset at 0.
-                        sOffset = tokenTmp.ElementAt(0).Split(':')[1];
+                        // 0x1F00. A value that is missing or does not parse leaves the offset at 0.
+                        sOffset = tokenTmp.ElementAt(0).Split(':').ElementAtOrDefault(1);
                         UInt32.TryParse(sOffset, NumberStyles.HexNumber, CultureInfo.CurrentCulture, out nOffset);
                     }
                     sHexText = intelhex.Serialize(nOffset, bString);
@@ -88,7 +88,7 @@ namespace CompanyMngCommon
                     IEnumerable<string> tokenTmp2 = tokens.Where(stringToCheck => stringToCheck.Contains("ADDR"));
                     if (tokenTmp2.Any())
                     {
-                        sOffset = tokenTmp2.ElementAt(0).Split(':')[1];
+                        sOffset = tokenTmp2.ElementAt(0).Split(':').ElementAtOrDefault(1);
                         UInt32.TryParse(sOffset, NumberStyles.HexNumber, CultureInfo.CurrentCulture, out nOffset);
                     }
                     // Every text byte is followed by the fill byte below, doubling the length: AB

@@ -49,6 +49,9 @@ namespace CompanyMngCommon.Tests
             Assert.Equal("100n", UnitValue.Parse(" 100n ").Value);
             Assert.Equal("NaN ", UnitValue.Parse("").Value);
             Assert.Throws<FormatException>(() => UnitValue.Parse("4.7.1"));
+            // the m of a unit name is no prefix, a leading minus is kept
+            Assert.Equal("100 ", UnitValue.Parse("100 ohm").Value);
+            Assert.Equal("-4.7k", UnitValue.Parse("-4k7").Value);
         }
     }
 
@@ -124,12 +127,13 @@ namespace CompanyMngCommon.Tests
             {
                 new Item { Name = "say \"hi\", all", Count = 2, Date = new DateTime(2026, 1, 2) },
                 new Item { Name = "plain", Count = 1, Date = new DateTime(2026, 1, 2, 3, 4, 5) },
+                new Item { Name = "R1;R2\nR3", Count = 3, Date = new DateTime(2026, 1, 2) },
             });
 
-            Assert.Equal("Name;Count;Date\r\n\"say \"\"hi\"\", all\";2;2026-01-02\r\nplain;1;2026-01-02 03:04:05\r\n".Replace("\r\n", Environment.NewLine),
-                export.ExportCsv());
-            Assert.Equal("\"say \"\"hi\"\", all\"||2||2026-01-02\nplain||1||2026-01-02 03:04:05\n".Replace("\n", Environment.NewLine),
-                export.ExportCsv(false, "||"));
+            Assert.Equal("Name;Count;Date\r\n\"say \"\"hi\"\", all\";2;2026-01-02\r\nplain;1;2026-01-02 03:04:05\r\n".Replace("\r\n", Environment.NewLine)
+                + "\"R1;R2\nR3\";3;2026-01-02" + Environment.NewLine, export.ExportCsv());
+            Assert.Equal("\"say \"\"hi\"\", all\"||2||2026-01-02\nplain||1||2026-01-02 03:04:05\n".Replace("\n", Environment.NewLine)
+                + "\"R1;R2\nR3\"||3||2026-01-02" + Environment.NewLine, export.ExportCsv(false, "||"));
         }
 
         [Fact]
@@ -160,6 +164,11 @@ namespace CompanyMngCommon.Tests
             new ExportDataGridView().writeDgvCSV(dgv, new StreamWriter(sFile));
 
             Assert.Equal("Part;Date" + Environment.NewLine + "\"R1;R2\";2026-12-14" + Environment.NewLine + "C1;2026-12-14 08:30:00", File.ReadAllText(sFile));
+
+            // a hidden first column leaves no empty column in front
+            dgv.Columns["Name"].Visible = false;
+            new ExportDataGridView().writeDgvCSV(dgv, new StreamWriter(sFile));
+            Assert.Equal("Date" + Environment.NewLine + "2026-12-14" + Environment.NewLine + "2026-12-14 08:30:00", File.ReadAllText(sFile));
         }
 
         [Theory]

@@ -26,14 +26,50 @@ namespace CompanyMngCommon.Tests
             return dgv;
         }
 
-        /// <summary>The text of one page of a PDF, by poppler's pdftotext.</summary>
-        private static string PageText(string sFile, int nPage)
+        /// <summary>What a command writes to standard output.</summary>
+        private static string Run(string sCommand, string sArguments)
         {
-            ProcessStartInfo info = new ProcessStartInfo("pdftotext", "-f " + nPage + " -l " + nPage + " \"" + sFile + "\" -") { UseShellExecute = false, RedirectStandardOutput = true };
+            ProcessStartInfo info = new ProcessStartInfo(sCommand, sArguments) { UseShellExecute = false, RedirectStandardOutput = true };
             using (Process process = Process.Start(info))
             {
                 return process.StandardOutput.ReadToEnd();
             }
+        }
+
+        /// <summary>The text of one page of a PDF, by poppler's pdftotext.</summary>
+        private static string PageText(string sFile, int nPage)
+        {
+            return Run("pdftotext", "-f " + nPage + " -l " + nPage + " \"" + sFile + "\" -");
+        }
+
+        /// <summary>Prints one section and returns its last page's "Page: n / total".</summary>
+        private static string PrintSection(DataGridView dgv)
+        {
+            DocumentPrinter printer = new DocumentPrinter(1);
+            printer.strDocNumber = "Document 2026-0043";
+            printer.strDocname[0] = "Section title";
+            printer.dgvDocContent[0] = dgv;
+            Dialogs.Click("OK");
+            printer.PrintDocument("Stock note");
+            return printer.strPages;
+        }
+
+        [Fact]
+        public void CountsThePagesThatItPrints()
+        {
+            using (Form form = new Form())
+            {
+                // 58 rows need a second table page below the header block
+                Assert.Equal("Page: 3 / 3", PrintSection(Grid(form, 58)));
+
+                // an empty cell in a narrow first column leaves the row one line high
+                DataGridView dgv = Grid(form, 54);
+                dgv.Columns[0].FillWeight = 10;
+                foreach (DataGridViewRow row in dgv.Rows) row.Cells[0].Value = null;
+                Assert.Equal("Page: 2 / 2", PrintSection(dgv));
+            }
+            // CUPS writes these PDFs before another test looks for its own
+            for (int i = 0; i < 120 && Run("lpstat", "-o") != ""; i++) Thread.Sleep(500);
         }
 
         [Fact]

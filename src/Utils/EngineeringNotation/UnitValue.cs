@@ -55,8 +55,9 @@ namespace Utils.EngineeringNotation
             {
                 char c = chars[i];
 
-                if (Char.IsDigit(c))
+                if (Char.IsDigit(c) || (c == '-' && sbNumber.Length == 0))
                 {
+                    // A leading minus sign makes the value negative.
                     sbNumber.Append(c);
                 }
                 else if (c == ',' || c == '.')
@@ -71,7 +72,8 @@ namespace Utils.EngineeringNotation
                 }
                 else if (Char.IsLetter(c))  //ked to nie je cislo ani ciarka, musi to byt jednotka
                 {
-                    if (units.Contains(c))
+                    // A prefix letter counts only at the start of a word, so the m of ohm is not milli.
+                    if (units.Contains(c) && (i == 0 || !Char.IsLetter(chars[i - 1])))
                         sbUnits.Append(c);
 
                     // A letter stands in for the decimal point when none came before, so "4k7"
@@ -99,7 +101,7 @@ namespace Utils.EngineeringNotation
 
             try
             {
-                unitValue.BaseValue = Double.Parse(sbNumber.ToString(), System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.NumberFormatInfo.InvariantInfo);
+                unitValue.BaseValue = Double.Parse(sbNumber.ToString(), System.Globalization.NumberStyles.AllowDecimalPoint | System.Globalization.NumberStyles.AllowLeadingSign, System.Globalization.NumberFormatInfo.InvariantInfo);
             }
             catch (Exception)
             {
