@@ -71,11 +71,9 @@ namespace CompanyMngCommon
         public bool dbOpenDataGridView(DataGridView dgv, string dbTable, string sSql)
         {
             DataSet ds = new DataSet();
-            DataTable dt = new DataTable();
-            dbUtils dbu = new dbUtils();
             MySqlConnection dbConn;
 
-            if (dbu.dbConnect(out dbConn))
+            if (dbConnect(out dbConn))
             {
                 // dbTable is joined straight into the SQL text, so it must be a plain table name.
                 if (sSql == null) sSql = "select * from " + dbTable + ";";
@@ -86,8 +84,7 @@ namespace CompanyMngCommon
                     ds.Reset();
                     msdataadapter.Fill(ds);
                     // Only the first result set is bound. Any further SELECTs in sSql are ignored.
-                    dt = ds.Tables[0];
-                    dgv.DataSource = dt;
+                    dgv.DataSource = ds.Tables[0];
                     // An empty result leaves nothing selected. Otherwise the last row is selected.
                     if (dgv.Rows.Count > 0)
                     {
@@ -105,7 +102,7 @@ namespace CompanyMngCommon
                 {
                     // Runs on both the success and the error path, so the connection is closed
                     // after either return.
-                    dbu.dbClose(dbConn);
+                    dbClose(dbConn);
                 }
             }
 
@@ -120,11 +117,10 @@ namespace CompanyMngCommon
         public bool dbOpenDataTable(out DataTable dt, string dbTable, string sSql)
         {
             DataSet ds = new DataSet();
-            dbUtils dbu = new dbUtils();
             dt = new DataTable();
             MySqlConnection dbConn;
 
-            if (dbu.dbConnect(out dbConn))
+            if (dbConnect(out dbConn))
             {
                 if (sSql == null) sSql = "select * from " + dbTable + ";";
 
@@ -143,7 +139,7 @@ namespace CompanyMngCommon
                 }
                 finally
                 {
-                    dbu.dbClose(dbConn);
+                    dbClose(dbConn);
                 }
             }
 
@@ -158,7 +154,6 @@ namespace CompanyMngCommon
         /// </summary>
         public void dbUpdateDataGridView(DataGridView dgv, string dbTable)
         {
-            dbUtils dbu = new dbUtils();
             MySqlConnection dbConn;
             MySqlCommand cmd = new MySqlCommand();
             MySqlDataReader reader;
@@ -238,7 +233,7 @@ namespace CompanyMngCommon
                     index++;
                 }
 
-                dbu.dbConnect(out dbConn);
+                dbConnect(out dbConn);
 
                 try
                 {
@@ -259,7 +254,7 @@ namespace CompanyMngCommon
                     MessageBox.Show("Error accessing SQL database.\r\n" + e);
                 }
 
-                dbu.dbClose(dbConn);
+                dbClose(dbConn);
             }
         }
         
@@ -269,9 +264,7 @@ namespace CompanyMngCommon
         /// </summary>
         public void dbDeleteDataGridViewSelectedRow(DataGridView dgv, string dbTable)
         {
-            dbUtils dbu = new dbUtils();
             MySqlConnection dbConn;
-            DataTable dt = (DataTable)dgv.DataSource;
 
             // With nothing selected, the method returns before asking the user.
             if (dgv.SelectedRows.Count == 0) return;
@@ -285,7 +278,7 @@ namespace CompanyMngCommon
 
             if (result == DialogResult.No) return;
             
-            if (dbu.dbConnect(out dbConn))
+            if (dbConnect(out dbConn))
             {
                 string query = "DELETE FROM stockmng."+ dbTable + " WHERE Id=@Id;";
                 MySqlCommand cmd = new MySqlCommand(query, dbConn);
@@ -302,7 +295,7 @@ namespace CompanyMngCommon
                 }
                 finally
                 {
-                    dbu.dbClose(dbConn);
+                    dbClose(dbConn);
                 }
             }
         }
@@ -317,9 +310,7 @@ namespace CompanyMngCommon
 
             if (result == DialogResult.No) return;
 
-            dbUtils dbu = new dbUtils();
             MySqlConnection dbConn;
-            DataTable dt = (DataTable)dgv.DataSource;
 
             foreach (DataGridViewRow row in dgv.Rows)
             {
@@ -329,7 +320,7 @@ namespace CompanyMngCommon
                     // Reaching the new-row placeholder ends the whole method, not just this row.
                     if (row.IsNewRow) return;
 
-                    if (dbu.dbConnect(out dbConn))
+                    if (dbConnect(out dbConn))
                     {
                         string query = "DELETE FROM stockmng." + dbTable + " WHERE Id=@Id;";
                         MySqlCommand cmd = new MySqlCommand(query, dbConn);
@@ -346,7 +337,7 @@ namespace CompanyMngCommon
                         }
                         finally
                         {
-                            dbu.dbClose(dbConn);
+                            dbClose(dbConn);
                         }
                     }
                 }
@@ -374,10 +365,9 @@ namespace CompanyMngCommon
         /// </summary>
         public bool dbFillComboBox(ComboBox cb, string sSelectQuery, string sDisplayColumn, string sValueColumn)
         {
-            dbUtils dbu = new dbUtils();
             MySqlConnection dbConn;
 
-            if (dbu.dbConnect(out dbConn))
+            if (dbConnect(out dbConn))
             {
                 // Query for the database.
                 try
@@ -404,7 +394,7 @@ namespace CompanyMngCommon
                 }
                 finally
                 {
-                    dbu.dbClose(dbConn);
+                    dbClose(dbConn);
                 }
             }
 
@@ -419,10 +409,9 @@ namespace CompanyMngCommon
         public bool dbFillComboBox(ComboBox cb, string sSelectQuery, string sDisplayColumn, string sValueColumn
                                    , int addItemIndex, string addItemName, int addItemValue)
         {
-            dbUtils dbu = new dbUtils();
             MySqlConnection dbConn;
 
-            if (dbu.dbConnect(out dbConn))
+            if (dbConnect(out dbConn))
             {
                 // Query for the database.
                 try
@@ -454,7 +443,7 @@ namespace CompanyMngCommon
                 }
                 finally
                 {
-                    dbu.dbClose(dbConn);
+                    dbClose(dbConn);
                 }
             }
 
@@ -466,8 +455,6 @@ namespace CompanyMngCommon
         /// </summary>
         public void dbFillComboBoxDataTable(ComboBox cb, DataTable dt, string sDisplayColumn, string sValueColumn)
         {
-            dbUtils dbu = new dbUtils();
-
             try
             {
                 cb.DataSource = null;
@@ -490,8 +477,6 @@ namespace CompanyMngCommon
         public void dbFillComboBoxDataTable(ComboBox cb, DataTable dt, string sDisplayColumn, string sValueColumn
                                    , int addItemIndex, string addItemName, int addItemValue)
         {
-            dbUtils dbu = new dbUtils();
-
             try
             {
                 DataRow dr = dt.NewRow();
