@@ -944,8 +944,8 @@ namespace CompanyMngCommon
 
                         try
                         {
-                            string sQuery2i = "SELECT * FROM tblStockInventory WHERE StockId = '" + drStocks["Id"].ToString() + "' AND InventoryDate = (select max(InventoryDate) from tblStockInventory where StockId = '" + drStocks["Id"].ToString() + "');";
-                            dbUtil.dbOpenDataTable(out dtLatestInventory, dbApp.sDbTblStockInventory, sQuery2i);
+                            string sQueryLatestInventory = "SELECT * FROM tblStockInventory WHERE StockId = '" + drStocks["Id"].ToString() + "' AND InventoryDate = (select max(InventoryDate) from tblStockInventory where StockId = '" + drStocks["Id"].ToString() + "');";
+                            dbUtil.dbOpenDataTable(out dtLatestInventory, dbApp.sDbTblStockInventory, sQueryLatestInventory);
                             sInventoryDate = DateTime.Parse(dtLatestInventory.Rows[0]["InventoryDate"].ToString()).ToString("yyyy-MM-dd");
                         }
                         catch (Exception) { sInventoryDate = "1900-01-01"; nQty = 0; }
@@ -956,8 +956,8 @@ namespace CompanyMngCommon
                         // this throws and the base quantity becomes 0.
                         try
                         {
-                            string sQuery2ii = "SELECT * FROM tblStockInventoryItems WHERE StockId = '" + drStocks["Id"].ToString() + "' AND StockInventoryId = '" + dtLatestInventory.Rows[0]["Id"].ToString() + "' AND StockItemId = '" + StockItemId.ToString() + "'; ";
-                            dbUtil.dbOpenDataTable(out dtInventoryItems, dbApp.sDbTblStockInventoryItems, sQuery2ii);
+                            string sQueryInventoryItems = "SELECT * FROM tblStockInventoryItems WHERE StockId = '" + drStocks["Id"].ToString() + "' AND StockInventoryId = '" + dtLatestInventory.Rows[0]["Id"].ToString() + "' AND StockItemId = '" + StockItemId.ToString() + "'; ";
+                            dbUtil.dbOpenDataTable(out dtInventoryItems, dbApp.sDbTblStockInventoryItems, sQueryInventoryItems);
                             // Quantity is a float column, so a value with a fractional part fails
                             // int.Parse and the base quantity falls back to 0.
                             nQty = int.Parse(dtInventoryItems.Rows[0]["Quantity"].ToString());
@@ -1300,19 +1300,19 @@ namespace CompanyMngCommon
                         // Price1 is the fallback when no tier threshold is met, for example when
                         // nQuantity is below Quantity1.
                         fPrice = float.Parse(dtSaleItem.Rows[0]["Price1"].ToString());
-                        string sQtyy, sPricee;
-                        int nQtyy;
+                        string sQtyColumn, sPriceColumn;
+                        int nTierQty;
                         for (int i = 1; i <= 5; i++)
                         {
-                            sQtyy = "Quantity" + i.ToString();
-                            sPricee = "Price" + i.ToString();
-                            nQtyy = int.Parse(dtSaleItem.Rows[0][sQtyy].ToString());
+                            sQtyColumn = "Quantity" + i.ToString();
+                            sPriceColumn = "Price" + i.ToString();
+                            nTierQty = int.Parse(dtSaleItem.Rows[0][sQtyColumn].ToString());
 
                             // Tiers are checked in order 1 to 5 and a later match overwrites an
                             // earlier one, so the tiers must rise in quantity. A threshold of 0 or
                             // less disables its tier.
-                            if (nQuantity >= nQtyy & nQtyy > 0)
-                                fPrice = float.Parse(dtSaleItem.Rows[0][sPricee].ToString());
+                            if (nQuantity >= nTierQty & nTierQty > 0)
+                                fPrice = float.Parse(dtSaleItem.Rows[0][sPriceColumn].ToString());
                         }
 
                         fPrice = fPrice * fCurrRate;
