@@ -31,7 +31,7 @@ namespace CompanyMngCommon
         private ArrayList arrColumnWidths = new ArrayList();//Column Widths
         private int iCellHeight = 0; //Height of a cell
         private int iTotalWidth = 0;
-        private float iTotalWeight = 0;
+        private float fTotalWeight = 0;
 
         private int iRow = 0;//Current row number to be printed
         private Boolean bFirstPage = false;//Check where its first page
@@ -61,7 +61,7 @@ namespace CompanyMngCommon
 
         //graphic settings
 
-        private Pen tableFramePen = new Pen(Color.FromArgb(255, 0, 0, 0), 0.2f );
+        private Pen tableFramePen = new Pen(Color.Black, 0.2f );
         private Font docHdrFont = new Font("Serif", 11.5f, FontStyle.Bold);
         private Font docContentFont = new Font("Serif", 8f, FontStyle.Regular);
         private Font docSummaryFont = new Font("Serif", 9f, FontStyle.Bold);
@@ -112,11 +112,6 @@ namespace CompanyMngCommon
         {
             try
             {
-                StringFormat strFormat = new StringFormat(); //Used to format the grid rows.
-                strFormat.Alignment = StringAlignment.Near;
-                strFormat.LineAlignment = StringAlignment.Center;
-                strFormat.Trimming = StringTrimming.EllipsisCharacter;
-
                 // Resets all paging state, so printing starts at section 0, row 0, page 1.
                 arrColumnLefts.Clear(); arrColumnWidths.Clear();
                 iCellHeight = 0;
@@ -128,13 +123,13 @@ namespace CompanyMngCommon
 
                 // Totals are taken from section 0 only. Column scaling in every section divides by
                 // them, so all sections are expected to share one column layout.
-                iTotalWidth = 0; iTotalWeight = 0;
+                iTotalWidth = 0; fTotalWeight = 0;
                 foreach (DataGridViewColumn GridCol in dgvDocContent[0].Columns)
                 {
                     if (GridCol.Visible)
                     {
                         iTotalWidth += GridCol.Width;
-                        iTotalWeight += GridCol.FillWeight;
+                        fTotalWeight += GridCol.FillWeight;
                     }
                 }
             }
@@ -199,7 +194,7 @@ namespace CompanyMngCommon
                         if (GridCol.Visible)
                         {
                             //calculate the table column width according to the headers text and cell width
-                            if (GridCol.FillWeight != 0) W = (int)Math.Floor((double)GridCol.FillWeight / iTotalWeight * e.MarginBounds.Width);
+                            if (GridCol.FillWeight != 0) W = (int)Math.Floor((double)GridCol.FillWeight / fTotalWeight * e.MarginBounds.Width);
                             else W = (int)Math.Floor((double)GridCol.Width / iTotalWidth * e.MarginBounds.Width);
 
                             //calculate the table column height based on the text width
@@ -317,7 +312,7 @@ namespace CompanyMngCommon
                         bLastPage = true;
                         // Even after the last row, one more page is requested so the summary page
                         // can be printed.
-                        more = true; // force no more (we need document summary)
+                        more = true;
                         iRow++;
                         
                         // draw bottom document part
@@ -378,7 +373,7 @@ namespace CompanyMngCommon
             {
                 if (GridCol.Visible)
                 {
-                    if (GridCol.FillWeight != 0) cellWidth = (int)Math.Floor((double)GridCol.FillWeight / iTotalWeight * e.MarginBounds.Width);
+                    if (GridCol.FillWeight != 0) cellWidth = (int)Math.Floor((double)GridCol.FillWeight / fTotalWeight * e.MarginBounds.Width);
                     else cellWidth = (int)Math.Floor((double)GridCol.Width / iTotalWidth * e.MarginBounds.Width);
 
                     cellHeaderHeight = (int)e.Graphics.MeasureString(GridCol.HeaderText
@@ -470,20 +465,20 @@ namespace CompanyMngCommon
 
             // document title
             e.Graphics.DrawString(strDocname[nSectionCnt], docHdrFont, Brushes.Black, 
-                (float)( e.MarginBounds.Left + 20 ), (float)(e.MarginBounds.Top + 3));
+                e.MarginBounds.Left + 20, e.MarginBounds.Top + 3);
 
             // pagination
             strPages = "Page: " + nPage.ToString() + " / " + nTotalPages.ToString();
             e.Graphics.DrawString(strPages, docContentFont, Brushes.Black,
-                (float)(e.MarginBounds.Right - 120), (float)(e.MarginBounds.Top + 3));
+                e.MarginBounds.Right - 120, e.MarginBounds.Top + 3);
 
             // document number
             e.Graphics.DrawString(strDocNumber, docContentFont, Brushes.Black,
-                (float)(e.MarginBounds.Left + 20), (float)(e.MarginBounds.Top + 30));
+                e.MarginBounds.Left + 20, e.MarginBounds.Top + 30);
 
             // print date
             e.Graphics.DrawString(strPrintDate, docContentFont, Brushes.Black,
-                (float)(e.MarginBounds.Right - 120), (float)(e.MarginBounds.Top + 30));
+                e.MarginBounds.Right - 120, e.MarginBounds.Top + 30);
         }
 
         // print document footer
@@ -492,8 +487,8 @@ namespace CompanyMngCommon
             // Fixed footer text, drawn on every table page.
             string bottomStringLine = "Printed by CompanyMng system, Copyright (C) 2016-2020 PELLENIX, s.r.o.";
             e.Graphics.DrawLine(tableFramePen, new Point(e.MarginBounds.Left, e.MarginBounds.Bottom - 15), new Point(e.MarginBounds.Right, e.MarginBounds.Bottom - 15));
-            e.Graphics.DrawString(bottomStringLine, docBottomFont, Brushes.Black, (float)(e.MarginBounds.Right - 330)
-                                                            , (float)(e.MarginBounds.Bottom - 10));
+            e.Graphics.DrawString(bottomStringLine, docBottomFont, Brushes.Black, e.MarginBounds.Right - 330
+                                                            , e.MarginBounds.Bottom - 10);
         }
 
         /// <summary>
@@ -507,13 +502,13 @@ namespace CompanyMngCommon
                                                                  e.MarginBounds.Width, 250));
 
             e.Graphics.DrawString(strItems[nSectionCnt], docSummaryFont, Brushes.Black,
-                (float)(e.MarginBounds.Left + 40), (float)(e.MarginBounds.Top + nDocHdrHeight + 80));
+                e.MarginBounds.Left + 40, e.MarginBounds.Top + nDocHdrHeight + 80);
             
             e.Graphics.DrawString(strAmount[nSectionCnt], docSummaryFont, Brushes.Black,
-                (float)(e.MarginBounds.Left + 40), (float)(e.MarginBounds.Top + nDocHdrHeight + 120));
+                e.MarginBounds.Left + 40, e.MarginBounds.Top + nDocHdrHeight + 120);
             
             e.Graphics.DrawString(strPrice[nSectionCnt], docSummaryFont, Brushes.Black,
-                (float)(e.MarginBounds.Left + 40), (float)(e.MarginBounds.Top + nDocHdrHeight + 160));
+                e.MarginBounds.Left + 40, e.MarginBounds.Top + nDocHdrHeight + 160);
         }
     }
 }
