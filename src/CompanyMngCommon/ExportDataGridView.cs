@@ -16,8 +16,7 @@ namespace CompanyMngCommon
             // With no rows nothing is written, not even the header, and the writer is left open.
             if (gridIn.RowCount > 0)
             {
-                
-                DataGridViewRow dr = new DataGridViewRow();
+                DataGridViewRow dr;
 
                 // The first visible column starts each line, without a separator before it.
                 int nFirstVisible = 0;
@@ -57,12 +56,7 @@ namespace CompanyMngCommon
                                 swOut.Write(";");
                             }
 
-                            var value = dr.Cells[i].Value;
-                           
-
-                            string retVal = MakeValueCsvFriendly(value);
-
-                            swOut.Write(retVal);
+                            swOut.Write(MakeValueCsvFriendly(dr.Cells[i].Value));
                         }
                     }
                 }

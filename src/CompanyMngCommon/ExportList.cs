@@ -103,8 +103,8 @@ namespace CompanyMngCommon
             var scrBuilder = new StringBuilder();
 
             IList<PropertyInfo> propertyInfos = typeof(T).GetProperties();
-            string[] stockId = null;
-            string sMfgPartNumber = "";
+            string[] sItemReferences = null;
+            string sStockItemId = "";
 
             foreach (T obj in Objects)
             {
@@ -112,21 +112,20 @@ namespace CompanyMngCommon
                 {
                     if (propertyInfo.Name == "ItemReference")
                     {
-                        stockId = MakeValueScrFriendly(propertyInfo.GetValue(obj, null)).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                        sItemReferences = MakeValueScrFriendly(propertyInfo.GetValue(obj, null)).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     }
                     else if (propertyInfo.Name == "StockItemId")
                     {
-                        // Holds the StockItemId property value, which is written inside single
-                        // quotes in the ATTRIBUTE line.
-                        sMfgPartNumber = MakeValueScrFriendly(propertyInfo.GetValue(obj, null));
+                        // Written inside single quotes in the ATTRIBUTE line.
+                        sStockItemId = MakeValueScrFriendly(propertyInfo.GetValue(obj, null));
                     }
                 }
-                foreach (string item in stockId)
+                foreach (string item in sItemReferences)
                 {
                     scrBuilder.AppendLine("SHOW " + item + " ");
                     scrBuilder.AppendLine("ATTRIBUTE " + item + " " + StockItemAtribute + " DELETE;");
                     scrBuilder.AppendLine("CHANGE DISPLAY OFF;");
-                    scrBuilder.AppendLine("ATTRIBUTE " + item + " " + StockItemAtribute + " '" + sMfgPartNumber + "';");
+                    scrBuilder.AppendLine("ATTRIBUTE " + item + " " + StockItemAtribute + " '" + sStockItemId + "';");
                 }
             }
 
@@ -148,8 +147,7 @@ namespace CompanyMngCommon
                 return ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss");
             }
 
-            string output = value.ToString();
-            return output;
+            return value.ToString();
         }
     }
 }

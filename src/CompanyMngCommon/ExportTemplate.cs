@@ -94,11 +94,10 @@ namespace CompanyMngCommon
                     // Every text byte is followed by the fill byte below, doubling the length: AB
                     // becomes 41 34 42 34.
                     byte[] bString2 = new byte[bString.Length * 2];
-                    int j = 0;
                     int k = 0;
                     foreach (byte b in bString)
                     {
-                        bString2[k++] = bString[j++];
+                        bString2[k++] = b;
                         bString2[k++] = 0x34; // char 4
                     }
                     // The cast keeps only the low 16 bits of the offset, e.g. 0x12345 becomes
