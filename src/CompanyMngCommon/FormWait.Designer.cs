@@ -6,11 +6,10 @@ namespace CompanyMngCommon
         /// Vyžaduje se proměnná návrháře.
         /// </summary>
         private System.ComponentModel.IContainer components = null;
-        #region /// <summary>
+        /// <summary>
         /// Uvolněte všechny používané prostředky.
         /// </summary>
         /// <param name="disposing">hodnota true, když by se spravované prostředky měly odstranit; jinak false.</param>
-        #endregion
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
