@@ -309,7 +309,6 @@ namespace CompanyMngCommon.Stock
             public static Category Parse(string s)
             {
                 if (s == null)                      throw new ArgumentNullException("s", "String is null or empty");
-                Category rValue = other;
 
                 if (s.Equals(other.Shortcut))       return other;
                 if (s.Equals(resistor.Shortcut))    return resistor;
@@ -324,7 +323,7 @@ namespace CompanyMngCommon.Stock
                 if (s.Equals(button.Shortcut))      return button;
                 if (s.Equals(battery.Shortcut))     return battery;
 
-                return rValue;
+                return other;
             }
 
             public static IEnumerable<Category> List()

@@ -64,9 +64,7 @@ namespace CompanyMngCommon.Utils
 
                 using (StringReader read = new StringReader(xmlText))
                 {
-                    Type outType = typeof(T);
-
-                    XmlSerializer serializer = new XmlSerializer(outType);
+                    XmlSerializer serializer = new XmlSerializer(typeof(T));
                     using (XmlReader reader = new XmlTextReader(read) { XmlResolver = null })
                     {
                         objectOut = (T)serializer.Deserialize(reader);

@@ -89,9 +89,8 @@ namespace Utils.EngineeringNotation
 
             if (sbUnits.Length > 0)
             {
-                char[] unitchars = sbUnits.ToString().ToCharArray();
                 // Only the first recognised prefix letter is used; later ones are ignored.
-                unitValue.multiple = unitchars[0];
+                unitValue.multiple = sbUnits[0];
             }
 
             // Appending '0' keeps a trailing point parseable: "4k" gives "4." and then "4.0".
